@@ -40,9 +40,9 @@ namespace com.galnotia.sw.core.system.io
         {
             switch(Provider)
             {
-                case ProviderEnum.FTP: return await Task.Run(() => DeleteFromFtp(System.IO.Path.Combine(Path, FileName).Replace("\\", "/")));
-                case ProviderEnum.SFTP: return await Task.Run(() => DeleteFromSftp(System.IO.Path.Combine(Path, FileName).Replace("\\", "/")));
-                case ProviderEnum.LOCAL: return await Task.Run(() => DeleteFromLocal(System.IO.Path.Combine(Path, FileName).Replace("\\", "/")));
+                case ProviderEnum.FTP: return await Task.Run(() => DeleteFromFtp(System.IO.Path.Combine(this.Path, Path, FileName).Replace("\\", "/")));
+                case ProviderEnum.SFTP: return await Task.Run(() => DeleteFromSftp(System.IO.Path.Combine(this.Path, Path, FileName).Replace("\\", "/")));
+                case ProviderEnum.LOCAL: return await Task.Run(() => DeleteFromLocal(System.IO.Path.Combine(this.Path, Path, FileName).Replace("\\", "/")));
                 default: return false;
             }
         }
@@ -481,7 +481,7 @@ namespace com.galnotia.sw.core.system.io
             {
                 SftpClient.Connect();
 
-                var Files = SftpClient.ListDirectory(System.IO.Path.Combine(this.Path, Path).Replace("\\", "/")).Select(s => s.FullName).ToList();
+                var Files = SftpClient.ListDirectory(System.IO.Path.Combine(this.Path, Path).Replace("\\", "/")).Where(s => s.Name != "." && s.Name != "..").Select(s => s.FullName).ToList();
 
                 SftpClient.Disconnect();
 
@@ -493,7 +493,7 @@ namespace com.galnotia.sw.core.system.io
 
         private int FilesCountFromLocal(string Path)
         {
-            var Files = Directory.EnumerateFiles(Path);
+            var Files = Directory.EnumerateFiles(System.IO.Path.Combine(this.Path, Path));
 
             if (Files == null || Files?.Count() == 0) return 0;
 
