@@ -1,0 +1,8 @@
+namespace com.galnotia.sw.core
+{
+    public class BaseClass
+    {
+        public BaseClass()
+        { }
+    }
+}
