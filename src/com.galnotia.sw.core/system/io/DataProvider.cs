@@ -565,8 +565,6 @@ namespace com.galnotia.sw.core.system.io
             {
                 return ProviderEnum.LOCAL;
             }
-            finally
-            {}
         }
 
         public string ExtractValueForKey(string Key)
@@ -589,8 +587,6 @@ namespace com.galnotia.sw.core.system.io
             {
                 return string.Empty;
             }
-            finally
-            {}
         }
         #endregion
     }
