@@ -181,7 +181,7 @@ namespace com.galnotia.sw.core.system.io
 
                 if (!FtpClient.DirectoryExists(System.IO.Path.Combine(this.Path, Path).Replace("\\", "/"))) FtpClient.CreateDirectory(System.IO.Path.Combine(this.Path, Path).Replace("\\", "/"), true);
 
-                if (Args.Length != 1) throw new ArgumentException($"Invalid amount of arguments passed. Allowed: { 1 }, Passed: { Args.Length }");
+                if (Args.Length != 1) throw new ArgumentException($"Invalid amount of arguments passed. Allowed: 1, Passed: { Args.Length }");
 
                 if (Args[0].GetType().IsSubclassOf(typeof(Stream)))
                 {
@@ -234,7 +234,7 @@ namespace com.galnotia.sw.core.system.io
                     }
                 }
 
-                if (Args.Length != 1) throw new ArgumentException($"Invalid amount of arguments passed. Allowed: { 1 }, Passed: { Args.Length }");
+                if (Args.Length != 1) throw new ArgumentException($"Invalid amount of arguments passed. Allowed: 1, Passed: { Args.Length }");
 
                 if (Args[0].GetType().IsSubclassOf(typeof(Stream)))
                 {
@@ -265,7 +265,7 @@ namespace com.galnotia.sw.core.system.io
 
             using(FileStream FileStream = new FileStream(LocalPath, FileMode.Create, FileAccess.Write, FileShare.None))
             {
-                if (Args.Length != 1) throw new ArgumentException($"Invalid amount of arguments passed. Allowed: { 1 }, Passed: { Args.Length }");
+                if (Args.Length != 1) throw new ArgumentException($"Invalid amount of arguments passed. Allowed: 1, Passed: { Args.Length }");
 
                 if (Args[0].GetType().IsSubclassOf(typeof(Stream)))
                 {
