@@ -577,11 +577,11 @@ namespace com.galnotia.sw.core.system.io
 
                 string Data = Splits.SingleOrDefault(x => x.ToLowerInvariant().StartsWith(Key.ToLowerInvariant()));
 
-                string[] Splits2 = Data.Split('=');
+                string[] KeyValue = Data.Split('=');
 
-                if (Splits2.Length != 2) throw new ArgumentException($"Invalid { Key } formatting. Passed: { Data }");
+                if (KeyValue.Length != 2) throw new ArgumentException($"Invalid { Key } formatting. Passed: { Data }");
 
-                return Splits2[1];
+                return KeyValue[1];
             }
             catch(Exception)
             {
